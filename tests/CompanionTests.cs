@@ -1,118 +1,100 @@
+using System;
 using Xunit;
 
 namespace CompanionLib.Tests {
     /// <summary>
-    /// The jobs of the object tree behind a hub connection, each on a hub of its own.
+    /// The jobs of the object tree behind a hub connection: each test has a hub of its own with
+    /// Main, its leaf Led and its group Grp holding the leaf A, and app 2 as the caller.
     /// </summary>
     public class CompanionTests {
-        private static TestCompanion Start(string hub, out TestLed led) {
-            TestCompanion companion = new TestCompanion(hub);
-            led = new TestLed(companion.Client, "Led", companion.OwnerName);
-            companion.TryToAddObject(led);
-            return companion;
+        private string m_Hub = Guid.NewGuid().ToString();
+        private TestCompanion m_Companion;
+        private TestLed m_Led;
+        private TestLed m_Nested;
+        private Caller m_Caller;
+
+        public CompanionTests() {
+            m_Companion = new TestCompanion(m_Hub);
+            TestGroup group = new TestGroup(m_Companion.Client, "Grp", m_Companion.OwnerName);
+            m_Led = new TestLed(m_Companion.Client, "Led", m_Companion.OwnerName);
+            m_Nested = new TestLed(m_Companion.Client, "A", group.OwnerName);
+            m_Companion.TryToAddObject(m_Led);
+            m_Companion.TryToAddObject(group);
+            group.TryToAddObject(m_Nested);
+            m_Caller = new Caller(m_Hub, 2);
         }
 
         [Fact]
         public void JoiningConnectsANewAppIdAndRejectsATakenOne() {
-            TestCompanion first = new TestCompanion("join");
-            TestCompanion second = new TestCompanion("join");
+            TestCompanion second = new TestCompanion(m_Hub);
 
-            Assert.True(first.ConnectedSeen.IsSet);
+            Assert.True(m_Companion.ConnectedSeen.IsSet);
             Assert.True(second.RejectedSeen.IsSet);
             Assert.False(second.ConnectedSeen.IsSet);
         }
 
         [Fact]
         public void CallReachesTheMethodWithPayloadAndSenderAndAnswersAtTheLowerCasedPath() {
-            TestLed led;
-            TestCompanion companion = Start("call", out led);
-            TestGroup group = new TestGroup(companion.Client, "Grp", companion.OwnerName);
-            group.TryToAddObject(new TestLed(companion.Client, "A", group.OwnerName));
-            companion.TryToAddObject(group);
-            Caller caller = new Caller("call", 2);
+            m_Caller.Send("Main.Led.Set {\"on\":true}");
+            m_Caller.Send("main.grp.a.set");
 
-            caller.Send("Main.Led.Set {\"on\":true}");
-            caller.Send("main.grp.a.set");
-
-            Assert.Equal("main.led.set {\"on\":true,\"appId\":2,\"set\":true}", caller.Next());
-            Assert.Equal("main.grp.a.set {\"appId\":2,\"set\":true}", caller.Next());
+            Assert.Equal("main.led.set {\"on\":true,\"appId\":2,\"set\":true}", m_Caller.Next());
+            Assert.Equal("main.grp.a.set {\"appId\":2,\"set\":true}", m_Caller.Next());
         }
 
         [Fact]
         public void UnknownPathsAreNotAnsweredAndMalformedJsonLeavesTheAppIdAlone() {
-            TestLed led;
-            Start("unknown", out led);
-            Caller caller = new Caller("unknown", 2);
+            m_Caller.Send("main.nothing.set");
+            m_Caller.Send("main.led.nothing");
+            m_Caller.Send("main");
+            m_Caller.Send("main.led.set {\"on\":");
 
-            caller.Send("main.nothing.set");
-            caller.Send("main.led.nothing");
-            caller.Send("main");
-            caller.Send("main.led.set {\"on\":");
-
-            Assert.Equal("main.led.set {\"appId\":2,\"set\":true}", caller.Next());
+            Assert.Equal("main.led.set {\"appId\":2,\"set\":true}", m_Caller.Next());
         }
 
         [Fact]
         public void PathEndingAtAnObjectReadsAllOfItsMethods() {
-            TestLed led;
-            Start("all", out led);
-            Caller caller = new Caller("all", 2);
+            m_Caller.Send("main.led");
 
-            caller.Send("main.led");
-
-            Assert.Equal("main.led {\"set\":true,\"level\":5}", caller.Next());
+            Assert.Equal("main.led {\"set\":true,\"level\":5}", m_Caller.Next());
         }
 
         [Fact]
         public void OnlyRegisteredAppsAreNotifiedUntilTheyUnregister() {
-            TestLed led;
-            Start("subscribe", out led);
-            Caller caller = new Caller("subscribe", 2);
-            Caller other = new Caller("subscribe", 3);
+            Caller other = new Caller(m_Hub, 3);
 
-            caller.Send("main.led.register");
-            caller.Send("main.led.register");
-            Assert.Equal("main.led.register {\"appId\":2,\"registered\":true}", caller.Next());
-            Assert.Equal("main.led.register {\"appId\":2,\"registered\":true}", caller.Next());
+            m_Caller.Send("main.led.register");
+            m_Caller.Send("main.led.register");
+            Assert.Equal("main.led.register {\"appId\":2,\"registered\":true}", m_Caller.Next());
+            Assert.Equal("main.led.register {\"appId\":2,\"registered\":true}", m_Caller.Next());
 
-            led.Notify();
-            Assert.Equal(".main.led {\"n\":1}", caller.Next());
+            m_Led.Notify();
+            Assert.Equal(".main.led {\"n\":1}", m_Caller.Next());
             Assert.True(other.NothingReceived);
 
-            caller.Send("main.led.unregister");
-            Assert.Equal("main.led.unregister {\"appId\":2,\"registered\":false}", caller.Next());
-            led.Notify();
-            Assert.True(caller.NothingReceived);
+            m_Caller.Send("main.led.unregister");
+            Assert.Equal("main.led.unregister {\"appId\":2,\"registered\":false}", m_Caller.Next());
+            m_Led.Notify();
+            Assert.True(m_Caller.NothingReceived);
         }
 
         [Fact]
-        public void DisconnectPacketRaisesRejectedAndIsNotDispatched() {
-            TestLed led;
-            TestCompanion companion = Start("disconnect", out led);
-            Caller caller = new Caller("disconnect", 2);
+        public void DisconnectPacketRaisesRejectedAndLaterCallsAreStillAnswered() {
+            m_Caller.Send(string.Empty);
+            m_Caller.Send("main.led.set");
 
-            caller.Send(string.Empty);
-            caller.Send("main.led.set");
-
-            Assert.True(companion.RejectedSeen.IsSet);
-            Assert.Equal("main.led.set {\"appId\":2,\"set\":true}", caller.Next());
+            Assert.True(m_Companion.RejectedSeen.IsSet);
+            Assert.Equal("main.led.set {\"appId\":2,\"set\":true}", m_Caller.Next());
         }
 
         [Fact]
         public void CheckEventsReachesEveryLeafAndNamesAreUniqueWhateverTheirCase() {
-            TestLed led;
-            TestCompanion companion = Start("check", out led);
-            TestGroup group = new TestGroup(companion.Client, "Grp", companion.OwnerName);
-            TestLed nested = new TestLed(companion.Client, "A", group.OwnerName);
-            group.TryToAddObject(nested);
-            companion.TryToAddObject(group);
+            m_Companion.CheckEvents();
 
-            companion.CheckEvents();
-
-            Assert.Equal(1, led.Checks);
-            Assert.Equal(1, nested.Checks);
-            Assert.False(companion.TryToAddObject(new TestLed(companion.Client, "LED", companion.OwnerName)));
-            Assert.False(led.AddMethod("REGISTER"));
+            Assert.Equal(1, m_Led.Checks);
+            Assert.Equal(1, m_Nested.Checks);
+            Assert.False(m_Companion.TryToAddObject(new TestLed(m_Companion.Client, "LED", m_Companion.OwnerName)));
+            Assert.False(m_Led.AddMethod("REGISTER"));
         }
     }
 }

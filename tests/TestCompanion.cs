@@ -3,7 +3,7 @@ using System.Threading;
 
 namespace CompanionLib.Tests {
     /// <summary>
-    /// The root "Main" as app id 1 on a hub of the test's own, recording Connected and Rejected.
+    /// The root "Main" as app id 1, recording Connected and Rejected.
     /// </summary>
     public class TestCompanion : CompanionClass {
         public ManualResetEventSlim ConnectedSeen = new ManualResetEventSlim();
