@@ -18,9 +18,8 @@ namespace Example {
             while ((line = Console.ReadLine()) != null) {
                 caller.Write(new MultiPacket(caller.AppId, companion.AppId, Encoding.UTF8.GetBytes(line)));
             }
-            // The dispatch thread never ends by itself: let it answer, then end the process.
+            // Let the dispatch thread answer before the process ends.
             Thread.Sleep(1000);
-            Environment.Exit(0);
         }
         private static void Print(object sender, MultiPacketEventArgs args) {
             Console.WriteLine(Encoding.UTF8.GetString(args.Message.Data));

@@ -53,10 +53,10 @@ namespace CompanionLib {
                     Method method;
 
                     if (TryToGetMethod(args[currentIndex + 1], out method)) {
-                        // Replaces the shared field with the message payload, then adds the sender
-                        // id; a payload already holding "appId" makes Add throw.
+                        // Replaces the shared field with the message payload, then sets the sender
+                        // id, replacing any "appId" that the payload holds.
                         data = GetDataInMessage(message);
-                        data.Add(APP_ID, message.SourceAppId);
+                        data[APP_ID] = message.SourceAppId;
 
                         method(ref data);
                     }

@@ -22,6 +22,7 @@ namespace CompanionLib {
             // The thread starts before the handlers are attached, so messages cannot arrive before
             // the queue is being served.
             dispatchThread = new Thread(Dispatch);
+            dispatchThread.IsBackground = true;
             dispatchThread.Start();
             Client.Connected += new EventHandler(Connected);
             Client.Rejected += new EventHandler(Rejected);
@@ -41,8 +42,7 @@ namespace CompanionLib {
             }
         }
         private void Dispatch() {
-            // The loop never exits, which keeps the process alive unless the thread is made
-            // background elsewhere.
+            // The loop never exits; the thread is a background one, so it ends with the process.
             while (true) {
                 MultiPacket message = null;
 

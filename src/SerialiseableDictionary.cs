@@ -47,10 +47,11 @@ namespace CompanionLib {
             while (reader.NodeType != System.Xml.XmlNodeType.EndElement) {
                 if (reader.Name == "Pair") {
                     reader.Read();
+                    reader.MoveToContent();
 
                     KT key = default(KT);
                     VT value = default(VT);
-                    // An unresolvable key type skips Add and just closes the Pair, so that entry
+                    // An unresolvable key type skips Add and the rest of the Pair, so that entry
                     // is lost.
                     Type keyType = Type.GetType(reader.GetAttribute("type"));
 
@@ -58,6 +59,7 @@ namespace CompanionLib {
                         reader.Read();
                         key = (KT)new XmlSerializer(keyType).Deserialize(reader);
                         reader.ReadEndElement();
+                        reader.MoveToContent();
 
                         // A Value written for null has no type attribute, so it is read back as
                         // default(VT).
@@ -74,10 +76,17 @@ namespace CompanionLib {
                             this.Add(key, default(VT));
                             reader.Skip();
                         }
+                    } else {
+                        while (reader.NodeType != System.Xml.XmlNodeType.EndElement) {
+                            reader.Skip();
+                        }
                     }
                     // Closes the Pair element.
                     reader.ReadEndElement();
                     reader.MoveToContent();
+                } else {
+                    // White space, comments and other nodes between the Pairs are passed over.
+                    reader.Skip();
                 }
             }
             reader.ReadEndElement();

@@ -37,9 +37,12 @@ namespace CompanionLib.Tests {
         public void CallReachesTheMethodWithPayloadAndSenderAndAnswersAtTheLowerCasedPath() {
             m_Caller.Send("Main.Led.Set {\"on\":true}");
             m_Caller.Send("main.grp.a.set");
+            m_Caller.Send("main.led.set {\"appId\":5}");
 
             Assert.Equal("main.led.set {\"on\":true,\"appId\":2,\"set\":true}", m_Caller.Next());
             Assert.Equal("main.grp.a.set {\"appId\":2,\"set\":true}", m_Caller.Next());
+            Assert.Equal("main.led.set {\"appId\":2,\"set\":true}", m_Caller.Next());
+            Assert.True(m_Led.CalledInBackground);
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
+using System.Xml;
 using System.Xml.Serialization;
 using Xunit;
 
@@ -24,6 +26,20 @@ namespace CompanionLib.Tests {
 
             Assert.Equal(dictionary, read);
             Assert.Empty(RoundTrip(new SerialiseableDictionary<object, object>()));
+        }
+
+        [Fact]
+        public void ReadingPassesOverWhiteSpaceAndDropsAPairWhoseKeyTypeIsUnknown() {
+            SerialiseableDictionary<object, object> dictionary = new SerialiseableDictionary<object, object>();
+            dictionary.Add(1, "one");
+            dictionary.Add("two", 2.5);
+            string xml = Serialise.ToXml(dictionary).Replace("System.Int32", "No.Such");
+            XmlSerializer serializer = new XmlSerializer(typeof(SerialiseableDictionary<object, object>));
+
+            Task<object> read = Task.Run(() => serializer.Deserialize(XmlReader.Create(new StringReader(xml))));
+
+            Assert.True(read.Wait(5000), "reading hangs");
+            Assert.Equal(new Dictionary<object, object> { { "two", 2.5 } }, (SerialiseableDictionary<object, object>)read.Result);
         }
 
         [Fact]
