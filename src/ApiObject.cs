@@ -130,8 +130,7 @@ namespace CompanionLib {
                 DSLDictionaryString = DSLDictionaryString.Substring(0, DSLDictionaryString.IndexOf(" {"));
             }
 
-            string[] arr = DSLDictionaryString.Split(".".ToCharArray());
-            return arr;
+            return DSLDictionaryString.Split(".".ToCharArray());
         }
         protected string ConvertStringArrayToString(string[] arr) {
             string returnStr = "";

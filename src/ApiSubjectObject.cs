@@ -25,8 +25,7 @@ namespace CompanionLib {
             // The appId comes from the sender id that Call adds, so an app registers itself; Parse
             // throws on values outside 0..65535.
             if (data.TryGetValue(APP_ID_KEY, out appIdObj)) {
-                UInt16 appId = 0;
-                appId = UInt16.Parse(appIdObj.ToString());
+                UInt16 appId = UInt16.Parse(appIdObj.ToString());
 
                 if (appId == 0) {
                     data.Add(REG_KEY, false);
@@ -53,8 +52,7 @@ namespace CompanionLib {
         protected void Unregister(ref DataDictionary data) {
             object appIdObj;
             if (data.TryGetValue(APP_ID_KEY, out appIdObj)) {
-                UInt16 appId = 0;
-                appId = UInt16.Parse(appIdObj.ToString());
+                UInt16 appId = UInt16.Parse(appIdObj.ToString());
 
                 // Id 0 is ignored and no "registered" key is added, so no reply is sent.
                 if (appId == 0) {

@@ -19,16 +19,14 @@ namespace CompanionLib {
                     // written.
                     memoryStream.Position = 0;
                     using (StreamReader reader = new StreamReader(memoryStream)) {
-                        string xml = reader.ReadToEnd();
-                        return xml;
+                        return reader.ReadToEnd();
                     }
                 }
             }
         }
         public static string ToJson(object o) {
             lock (m_Lock) {
-                string json = JsonConvert.SerializeObject(o);
-                return json;
+                return JsonConvert.SerializeObject(o);
             }
         }
     }
