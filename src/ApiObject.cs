@@ -121,7 +121,7 @@ namespace CompanionLib {
             string DSLDictionaryString = ConvertMessageToString(message);
             // Only a single trailing newline check gates the trim, but TrimEnd then removes every
             // trailing newline.
-            if (DSLDictionaryString.Length > 0 && DSLDictionaryString.ToCharArray()[(DSLDictionaryString.Length - 1)] == "\n".ToCharArray()[0]) {
+            if (DSLDictionaryString.Length > 0 && DSLDictionaryString[DSLDictionaryString.Length - 1] == '\n') {
                 DSLDictionaryString = DSLDictionaryString.TrimEnd("\n".ToCharArray());
             }
             // The path ends at the first " {"; the rest is the JSON payload, e.g. "main.led.set
