@@ -26,14 +26,14 @@ namespace CompanionLib {
             dispatchThread.Start();
             Client.Connected += new EventHandler(Connected);
             Client.Rejected += new EventHandler(Rejected);
-            Client.MessageReceived += new EventHandler<MultiPacketEventArgs>(MessageRecieved);
+            Client.MessageReceived += new EventHandler<MultiPacketEventArgs>(MessageReceived);
             Client.StartConnect();
         }
         public UInt16 AppId {
             get { return m_Client.AppId; }
         }
         private object _asyncLock = new object();
-        private AutoResetEvent mre = new AutoResetEvent(false);
+        private AutoResetEvent m_MessageQueued = new AutoResetEvent(false);
         private bool CheckQueue {
             get {
                 lock (_asyncLock) {
@@ -60,7 +60,7 @@ namespace CompanionLib {
                     System.GC.Collect();
                     // The wait only ends when the queue goes from empty to one item, so enqueue
                     // must keep signalling on that transition.
-                    this.mre.WaitOne();
+                    this.m_MessageQueued.WaitOne();
                 }
             }
         }
@@ -69,7 +69,7 @@ namespace CompanionLib {
                 ParseIncomingMessage(packet);
             }
         }
-        private void MessageRecieved(object fromObj, MultiPacketEventArgs args) {
+        private void MessageReceived(object fromObj, MultiPacketEventArgs args) {
             MultiplexerClient client = fromObj as MultiplexerClient;
             if (client == null) {
                 return;
@@ -88,7 +88,7 @@ namespace CompanionLib {
                 // The signal is raised only for the first item; later items are picked up by the
                 // drain loop without waiting.
                 if (1 == this.dispatchQueue.Count) {
-                    this.mre.Set();
+                    this.m_MessageQueued.Set();
                 }
             }
         }
